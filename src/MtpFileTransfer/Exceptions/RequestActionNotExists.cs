@@ -1,0 +1,12 @@
+namespace MtpFileTransfer.Exceptions
+{
+    /// <summary>
+    /// Carries no message or details.
+    /// </summary>
+    public class RequestActionNotExists : Exception
+    {
+        public RequestActionNotExists()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MtpFileTransfer.Models.Requests
+{
+    /// <summary>
+    /// Lists storages of the device; carries only the inherited action and deviceId.
+    /// </summary>
+    public class GetDeviceStoragesRequest : DeviceRequest
+    {
+    }
+}
