@@ -25,7 +25,7 @@ namespace MtpFileTransfer.Handlers
         {
             IPortableDeviceValues clientInfo =
                 (IPortableDeviceValues)Activator.CreateInstance(
-                    Type.GetTypeFromCLSID(WpdConstants.WPD_PORTABLE_DEVICE_VALUES_GUID))!;
+                    typeof(PortableDeviceTypesLib.PortableDeviceValuesClass))!;
             if (clientInfo == null)
             {
                 throw new InvalidCastException(Strings.error_message_convert_to_iportable_device_values);

@@ -326,8 +326,8 @@ namespace MtpFileTransfer.Managers
             _device.Content(out var content);
 
             IPortableDeviceValues objectProperties =
-                (IPortableDeviceValues)Activator.CreateInstance(Type.GetTypeFromCLSID(
-                    WpdConstants.WPD_PORTABLE_DEVICE_VALUES_GUID))!;
+                (IPortableDeviceValues)Activator.CreateInstance(
+                    typeof(PortableDeviceTypesLib.PortableDeviceValuesClass))!;
 
             // Parent, name and folder content type are the properties that make the new object a
             // folder under parentId.
