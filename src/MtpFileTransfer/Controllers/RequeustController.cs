@@ -144,49 +144,57 @@ namespace MtpFileTransfer.Controllers
                         }
                         return;
                     case RequestActions.ExportFile:
-                        var exportRequest = JsonConvert.DeserializeObject<ExportFileRequest>(request[0]);
-                        // Unlike the upload branch, this branch has no try/catch, so this
-                        // exception and any failure below it leave ProcessRequest unhandled.
-                        if (exportRequest.DeviceId.IsNullOrEmpty())
-                            throw new WpdDeviceNotExists(exportRequest.DeviceId);
-
-                        var deviceId1 = exportRequest.DeviceId;
-
-                        var exportManager = new ExportManager(deviceId1);
-
-                        var thread1 = new Thread(() => ExportTask(exportRequest, exportManager));
-                        thread1.Start();
-
-                        var lastProgressPercentage1 = 0;
-                        var lastStatusState1 = StatusCode.None;
-                        while (_running)
+                        try
                         {
-                            var uploadInfo = exportManager.GetExportInfo();
-                            var status = uploadInfo.Status;
-                            var progressPercentage = uploadInfo.Progress;
-                            var message = uploadInfo.Message;
+                            var exportRequest = JsonConvert.DeserializeObject<ExportFileRequest>(request[0]);
+                            if (exportRequest.DeviceId.IsNullOrEmpty())
+                                throw new WpdDeviceNotExists(exportRequest.DeviceId);
 
-                            if (lastProgressPercentage1 != uploadInfo.Progress ||
-                                lastStatusState1 != status)
+                            var deviceId1 = exportRequest.DeviceId;
+
+                            var exportManager = new ExportManager(deviceId1);
+
+                            var thread1 = new Thread(() => ExportTask(exportRequest, exportManager));
+                            thread1.Start();
+
+                            var lastProgressPercentage1 = 0;
+                            var lastStatusState1 = StatusCode.None;
+                            while (_running)
                             {
-                                ResultManager.ProcessResult(status,
-                                    new RunningActionInfo()
-                                    {
-                                        Progress = uploadInfo.Progress
-                                    },
-                                    message ?? "");
-                            }
+                                var uploadInfo = exportManager.GetExportInfo();
+                                var status = uploadInfo.Status;
+                                var progressPercentage = uploadInfo.Progress;
+                                var message = uploadInfo.Message;
 
-                            lastProgressPercentage1 = progressPercentage;
-                            lastStatusState1 = status;
+                                if (lastProgressPercentage1 != uploadInfo.Progress ||
+                                    lastStatusState1 != status)
+                                {
+                                    ResultManager.ProcessResult(status,
+                                        new RunningActionInfo()
+                                        {
+                                            Progress = uploadInfo.Progress
+                                        },
+                                        message ?? "");
+                                }
 
-                            if (status != StatusCode.InProgress && status != StatusCode.None)
-                            {
-                                _running = false;
+                                lastProgressPercentage1 = progressPercentage;
+                                lastStatusState1 = status;
+
+                                if (status != StatusCode.InProgress && status != StatusCode.None)
+                                {
+                                    _running = false;
+                                }
                             }
+                            thread1.Join();
                         }
-                        thread1.Join();
-
+                        catch (WpdDeviceNotExists ex)
+                        {
+                            ResultManager.ProcessResult(StatusCode.UnknownDevice, null, ex.Message);
+                        }
+                        catch (Exception ex)
+                        {
+                            ResultManager.ProcessResult(StatusCode.GeneralError, null, ex.Message);
+                        }
                         return;
                     case RequestActions.Version:
                         var data = new

@@ -219,12 +219,12 @@ namespace MtpFileTransfer.Managers
             }
             finally
             {
-                if (values != null)
+                if (values != null && Marshal.IsComObject(values))
                 {
                     Marshal.ReleaseComObject(values);
                 }
 
-                if (properties != null)
+                if (properties != null && Marshal.IsComObject(properties))
                 {
                     Marshal.ReleaseComObject(properties);
                 }
