@@ -1,0 +1,127 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MtpFileTransfer.Tests
+{
+    public class TransferTests
+    {
+        private static readonly Random Random = new();
+
+        [Fact]
+        public void UploadFile_LandsInNewNestedFolderWithProgress()
+        {
+            using var devices = new Devices();
+            var storage = devices.Add("Pixel/Internal");
+            var source = _writeRandomFile(devices.Add("local"), "song.mp3", 3_000_000);
+
+            var (stdout, stderr) = devices.Run(_upload(devices, "Internal", source, "Music/Albums"));
+
+            Assert.Empty(stderr);
+            _assertProgressThenSuccess(stdout);
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(storage, "Music", "Albums", "song.mp3")));
+        }
+
+        [Fact]
+        public void UploadFile_ReportsEachMistake()
+        {
+            using var devices = new Devices();
+            var storage = devices.Add("Pixel/Internal");
+            var local = devices.Add("local");
+            var source = _writeRandomFile(local, "note.txt", 10);
+            File.WriteAllText(Path.Combine(storage, "note.txt"), "already there");
+            var tooLarge = Path.Combine(local, "disk.img");
+            using (var file = File.Create(tooLarge))
+            {
+                file.SetLength(new DriveInfo(storage).TotalSize + 1);
+            }
+
+            _assertError(devices, _upload(devices, "Internal", source, ""), 409);
+            _assertError(devices, _upload(devices, "SDCard", source, ""), 407);
+            _assertError(devices, _upload(devices, "Internal", Path.Combine(local, "missing.txt"), ""), 406);
+            _assertError(devices, _upload(devices, "Internal", tooLarge, ""), 507);
+            Assert.False(File.Exists(Path.Combine(storage, "disk.img")));
+        }
+
+        [Fact]
+        public void ExportFile_LandsInLocalFolderWithProgress()
+        {
+            using var devices = new Devices();
+            var source = _writeRandomFile(devices.Add("Pixel/Internal/DCIM/Camera"), "photo.jpg", 1_000_000);
+            var target = devices.Add("local");
+
+            var (stdout, stderr) = devices.Run(_export(devices, "DCIM/Camera/photo.jpg", target));
+
+            Assert.Empty(stderr);
+            _assertProgressThenSuccess(stdout);
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(target, "photo.jpg")));
+        }
+
+        [Fact]
+        public void ExportFile_ReportsEachMistake()
+        {
+            using var devices = new Devices();
+            _writeRandomFile(devices.Add("Pixel/Internal/DCIM"), "photo.jpg", 10);
+            var target = devices.Add("local");
+            _writeRandomFile(target, "photo.jpg", 10);
+
+            _assertError(devices, "{\"action\":\"export_file\",\"storageId\":\"Internal\",\"sourcePath\":\"DCIM/photo.jpg\"}", 404);
+            _assertError(devices, _export(devices, "DCIM/missing.jpg", target), 406);
+            _assertError(devices, _export(devices, "DCIM/photo.jpg", Path.Combine(target, "missing")), 407);
+            _assertError(devices, _export(devices, "DCIM/photo.jpg", target), 409);
+        }
+
+        private static string _upload(Devices devices, string storageId, string sourcePath, string destinationPath)
+        {
+            return new JObject
+            {
+                ["action"] = "upload_file",
+                ["deviceId"] = Path.Combine(devices.Folder, "Pixel"),
+                ["storageId"] = storageId,
+                ["sourcePath"] = sourcePath,
+                ["destinationPath"] = destinationPath
+            }.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        private static string _export(Devices devices, string sourcePath, string destinationPath)
+        {
+            return new JObject
+            {
+                ["action"] = "export_file",
+                ["deviceId"] = Path.Combine(devices.Folder, "Pixel"),
+                ["storageId"] = "Internal",
+                ["sourcePath"] = sourcePath,
+                ["destinationPath"] = destinationPath
+            }.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        private static string _writeRandomFile(string folder, string name, int size)
+        {
+            var bytes = new byte[size];
+            Random.NextBytes(bytes);
+            var path = Path.Combine(folder, name);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        /// <summary>
+        /// 202 lines with progress that never falls, then one 200 line at 100.
+        /// </summary>
+        private static void _assertProgressThenSuccess(List<JObject> stdout)
+        {
+            var progress = stdout.Select(line => (int)line["data"]!["progress"]!).ToList();
+            Assert.True(stdout.Count >= 2);
+            Assert.All(stdout.Take(stdout.Count - 1), line => Assert.Equal(202, (int)line["status"]!));
+            Assert.Equal(200, (int)stdout.Last()["status"]!);
+            Assert.Equal(progress.OrderBy(percent => percent), progress);
+            Assert.Equal(100, progress.Last());
+        }
+
+        private static void _assertError(Devices devices, string request, int status)
+        {
+            var (stdout, stderr) = devices.Run(request);
+
+            Assert.Empty(stdout);
+            Assert.Equal(status, (int)Assert.Single(stderr)["status"]!);
+        }
+    }
+}
