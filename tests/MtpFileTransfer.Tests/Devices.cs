@@ -4,14 +4,24 @@ using Newtonsoft.Json.Linq;
 namespace MtpFileTransfer.Tests
 {
     /// <summary>
-    /// A folder of device folders for MTP_DEVICES_DIR, and the built exe started under Mono with it,
-    /// as a caller starts it.
+    /// A folder of device folders for MTP_DEVICES_DIR and a local folder beside it, and the built exe
+    /// started under Mono with them, as a caller starts it.
     /// </summary>
     public sealed class Devices : IDisposable
     {
         public static readonly string BuiltExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MtpFileTransfer.exe");
 
-        public string Folder { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        private readonly string _root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public Devices()
+        {
+            Folder = Directory.CreateDirectory(Path.Combine(_root, "devices")).FullName;
+            Local = Directory.CreateDirectory(Path.Combine(_root, "local")).FullName;
+        }
+
+        public string Folder { get; }
+
+        public string Local { get; }
 
         /// <summary>
         /// Makes a folder below Folder, such as "Pixel/Internal", and gives its full path.
@@ -44,7 +54,7 @@ namespace MtpFileTransfer.Tests
 
         public void Dispose()
         {
-            Directory.Delete(Folder, true);
+            Directory.Delete(_root, true);
         }
 
         private static List<JObject> _parse(string lines)

@@ -12,7 +12,7 @@ namespace MtpFileTransfer.Tests
         {
             using var devices = new Devices();
             var storage = devices.Add("Pixel/Internal");
-            var source = _writeRandomFile(devices.Add("local"), "song.mp3", 3_000_000);
+            var source = _writeRandomFile(devices.Local, "song.mp3", 3_000_000);
 
             var (stdout, stderr) = devices.Run(_upload(devices, "Internal", source, "Music/Albums"));
 
@@ -26,10 +26,9 @@ namespace MtpFileTransfer.Tests
         {
             using var devices = new Devices();
             var storage = devices.Add("Pixel/Internal");
-            var local = devices.Add("local");
-            var source = _writeRandomFile(local, "note.txt", 10);
+            var source = _writeRandomFile(devices.Local, "note.txt", 10);
             File.WriteAllText(Path.Combine(storage, "note.txt"), "already there");
-            var tooLarge = Path.Combine(local, "disk.img");
+            var tooLarge = Path.Combine(devices.Local, "disk.img");
             using (var file = File.Create(tooLarge))
             {
                 file.SetLength(new DriveInfo(storage).TotalSize + 1);
@@ -37,7 +36,7 @@ namespace MtpFileTransfer.Tests
 
             _assertError(devices, _upload(devices, "Internal", source, ""), 409);
             _assertError(devices, _upload(devices, "SDCard", source, ""), 407);
-            _assertError(devices, _upload(devices, "Internal", Path.Combine(local, "missing.txt"), ""), 406);
+            _assertError(devices, _upload(devices, "Internal", Path.Combine(devices.Local, "missing.txt"), ""), 406);
             _assertError(devices, _upload(devices, "Internal", tooLarge, ""), 507);
             Assert.False(File.Exists(Path.Combine(storage, "disk.img")));
         }
@@ -47,7 +46,7 @@ namespace MtpFileTransfer.Tests
         {
             using var devices = new Devices();
             var source = _writeRandomFile(devices.Add("Pixel/Internal/DCIM/Camera"), "photo.jpg", 1_000_000);
-            var target = devices.Add("local");
+            var target = devices.Local;
 
             var (stdout, stderr) = devices.Run(_export(devices, "DCIM/Camera/photo.jpg", target));
 
@@ -61,7 +60,7 @@ namespace MtpFileTransfer.Tests
         {
             using var devices = new Devices();
             _writeRandomFile(devices.Add("Pixel/Internal/DCIM"), "photo.jpg", 10);
-            var target = devices.Add("local");
+            var target = devices.Local;
             _writeRandomFile(target, "photo.jpg", 10);
 
             _assertError(devices, "{\"action\":\"export_file\",\"storageId\":\"Internal\",\"sourcePath\":\"DCIM/photo.jpg\"}", 404);
