@@ -1,3 +1,4 @@
+using Costura;
 using MtpFileTransfer.Controllers;
 
 namespace MtpFileTransfer
@@ -9,6 +10,8 @@ namespace MtpFileTransfer
     {
         public static void Main(string[] args)
         {
+            // Before anything touches a dependency, so the ones packed into this exe are found.
+            AssemblyLoader.Attach(true);
             new RequeustController().ProcessRequest(args);
         }
     }

@@ -48,6 +48,21 @@ namespace MtpFileTransfer.Tests
                 line["data"]!, JToken.EqualityComparer);
         }
 
+        [Fact]
+        public void BuiltExe_RunsAloneInAnEmptyFolder()
+        {
+            using var devices = new Devices();
+            devices.Add("Pixel/Internal");
+            var exe = Path.Combine(devices.Local, "MtpFileTransfer.exe");
+            File.Copy(Devices.BuiltExe, exe);
+
+            var devicesLine = Assert.Single(devices.Run("{\"action\":\"get_devices\"}", exe).Stdout);
+            var storagesLine = Assert.Single(devices.Run("{\"action\":\"get_device_storages\",\"deviceId\":\"Phone\"}", exe).Stderr);
+
+            Assert.Equal("Pixel", (string?)devicesLine["data"]![0]!["label"]);
+            Assert.Equal(404, (int)storagesLine["status"]!);
+        }
+
         [Theory]
         [InlineData(null, 405, "Invalid request!")]
         [InlineData("{\"action\":\"format_device\"}", 405, "Invalid action!")]
