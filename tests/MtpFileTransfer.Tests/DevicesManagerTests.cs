@@ -3,6 +3,7 @@ using Xunit;
 
 namespace MtpFileTransfer.Tests
 {
+    [Collection("MTP_DEVICES_DIR")]
     public class DevicesManagerTests
     {
         [Fact]

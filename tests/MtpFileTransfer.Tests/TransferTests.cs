@@ -1,8 +1,11 @@
+using System.Runtime.InteropServices;
+using MtpFileTransfer.Controllers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MtpFileTransfer.Tests
 {
+    [Collection("MTP_DEVICES_DIR")]
     public class TransferTests
     {
         private static readonly Random Random = new();
@@ -68,6 +71,37 @@ namespace MtpFileTransfer.Tests
             _assertError(devices, _export(devices, "DCIM/photo.jpg", Path.Combine(target, "missing")), 407);
             _assertError(devices, _export(devices, "DCIM/photo.jpg", target), 409);
         }
+
+        [Fact]
+        public void Transfers_OneAfterAnotherInOneProcess_EachReportsItsEnd()
+        {
+            using var devices = new Devices();
+            devices.Add("Pixel/Internal");
+            var source = _writeRandomFile(devices.Local, "song.mp3", 1_000_000);
+            var target = Directory.CreateDirectory(Path.Combine(devices.Local, "out")).FullName;
+            var stdout = Path.Combine(devices.Local, "stdout.txt");
+            Environment.SetEnvironmentVariable("MTP_DEVICES_DIR", devices.Folder);
+
+            // ResultManager writes to the process's own stdout, so it is pointed at a file here.
+            var savedStdout = dup(1);
+            using (var file = File.Create(stdout))
+            {
+                dup2((int)file.SafeFileHandle.DangerousGetHandle(), 1);
+                var controller = new RequeustController();
+                controller.ProcessRequest(new[] { _upload(devices, "Internal", source, "") });
+                controller.ProcessRequest(new[] { _export(devices, "song.mp3", target) });
+                dup2(savedStdout, 1);
+            }
+
+            var statuses = File.ReadAllLines(stdout).Select(line => (int)JObject.Parse(line)["status"]!);
+            Assert.Equal(2, statuses.Count(status => status == 200));
+        }
+
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [DllImport("libc")]
+        private static extern int dup2(int fd, int fd2);
 
         private static string _upload(Devices devices, string storageId, string sourcePath, string destinationPath)
         {

@@ -97,10 +97,9 @@ namespace MtpFileTransfer.Controllers
 
                             var lastProgressPercentage = 0;
                             var lastStatusState = StatusCode.None;
-                            // This loop polls without sleeping. _running is static and is never
-                            // set back to true, so once one transfer has finished, any later
-                            // transfer in the same process skips the loop and goes straight to
-                            // Join without reporting progress.
+                            // This loop polls without sleeping until the transfer reports a
+                            // final status; _running is set again for each transfer.
+                            _running = true;
                             while (_running)
                             {
                                 var uploadInfo = uploadManager.GetUploadInfo();
@@ -159,6 +158,7 @@ namespace MtpFileTransfer.Controllers
 
                             var lastProgressPercentage1 = 0;
                             var lastStatusState1 = StatusCode.None;
+                            _running = true;
                             while (_running)
                             {
                                 var uploadInfo = exportManager.GetExportInfo();
