@@ -137,12 +137,12 @@ namespace MtpFileTransfer.Tests
         }
 
         /// <summary>
-        /// 202 lines with progress that never falls, then one 200 line at 100.
+        /// The 202 lines that the controller's polls caught (a fast copy may leave none), with
+        /// progress that never falls, then one 200 line at 100.
         /// </summary>
         private static void _assertProgressThenSuccess(List<JObject> stdout)
         {
             var progress = stdout.Select(line => (int)line["data"]!["progress"]!).ToList();
-            Assert.True(stdout.Count >= 2);
             Assert.All(stdout.Take(stdout.Count - 1), line => Assert.Equal(202, (int)line["status"]!));
             Assert.Equal(200, (int)stdout.Last()["status"]!);
             Assert.Equal(progress.OrderBy(percent => percent), progress);
