@@ -46,8 +46,8 @@ namespace MtpFileTransfer.Controllers
                     case RequestActions.GetDevices:
                         try
                         {
-                            var devices = new DevicesManager();
-                            var connectedDevices = devices.GetConnectedDevices();
+                            var devicesManager = new DevicesManager();
+                            var connectedDevices = devicesManager.GetConnectedDevices();
                             ResultManager.ProcessResult(StatusCode.Success, connectedDevices, "");
                         }
                         catch (Exception ex)
@@ -86,9 +86,7 @@ namespace MtpFileTransfer.Controllers
                             if (uploadRequest.DeviceId.IsNullOrEmpty())
                                 throw new WpdDeviceNotExists(uploadRequest.DeviceId);
 
-                            var deviceId = uploadRequest.DeviceId;
-
-                            var uploadManager = new UploadManager(deviceId);
+                            var uploadManager = new UploadManager(uploadRequest.DeviceId);
 
                             // The copy runs on its own thread so this thread can poll its state
                             // and report progress while it runs.
@@ -149,43 +147,41 @@ namespace MtpFileTransfer.Controllers
                             if (exportRequest.DeviceId.IsNullOrEmpty())
                                 throw new WpdDeviceNotExists(exportRequest.DeviceId);
 
-                            var deviceId1 = exportRequest.DeviceId;
+                            var exportManager = new ExportManager(exportRequest.DeviceId);
 
-                            var exportManager = new ExportManager(deviceId1);
+                            var thread = new Thread(() => ExportTask(exportRequest, exportManager));
+                            thread.Start();
 
-                            var thread1 = new Thread(() => ExportTask(exportRequest, exportManager));
-                            thread1.Start();
-
-                            var lastProgressPercentage1 = 0;
-                            var lastStatusState1 = StatusCode.None;
+                            var lastProgressPercentage = 0;
+                            var lastStatusState = StatusCode.None;
                             _running = true;
                             while (_running)
                             {
-                                var uploadInfo = exportManager.GetExportInfo();
-                                var status = uploadInfo.Status;
-                                var progressPercentage = uploadInfo.Progress;
-                                var message = uploadInfo.Message;
+                                var exportInfo = exportManager.GetExportInfo();
+                                var status = exportInfo.Status;
+                                var progressPercentage = exportInfo.Progress;
+                                var message = exportInfo.Message;
 
-                                if (lastProgressPercentage1 != uploadInfo.Progress ||
-                                    lastStatusState1 != status)
+                                if (lastProgressPercentage != exportInfo.Progress ||
+                                    lastStatusState != status)
                                 {
                                     ResultManager.ProcessResult(status,
                                         new RunningActionInfo()
                                         {
-                                            Progress = uploadInfo.Progress
+                                            Progress = exportInfo.Progress
                                         },
                                         message ?? "");
                                 }
 
-                                lastProgressPercentage1 = progressPercentage;
-                                lastStatusState1 = status;
+                                lastProgressPercentage = progressPercentage;
+                                lastStatusState = status;
 
                                 if (status != StatusCode.InProgress && status != StatusCode.None)
                                 {
                                     _running = false;
                                 }
                             }
-                            thread1.Join();
+                            thread.Join();
                         }
                         catch (WpdDeviceNotExists ex)
                         {
