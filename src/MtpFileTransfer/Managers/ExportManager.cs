@@ -21,10 +21,10 @@ namespace MtpFileTransfer.Managers
         /// </summary>
         public ExportManager(string deviceId)
         {
-            var devicesHandler = new DevicesManager();
+            var devicesManager = new DevicesManager();
             _deviceId = deviceId;
 
-            if (devicesHandler.IsAvailable(deviceId))
+            if (devicesManager.IsAvailable(deviceId))
             {
                 var connectedDevice = new DeviceHandler(deviceId);
                 connectedDevice.Open();

@@ -20,10 +20,10 @@ namespace MtpFileTransfer.Managers
         /// </summary>
         public UploadManager(string deviceId)
         {
-            var devicesHandler = new DevicesManager();
+            var devicesManager = new DevicesManager();
             _deviceId = deviceId;
 
-            if (devicesHandler.IsAvailable(deviceId))
+            if (devicesManager.IsAvailable(deviceId))
             {
                 var connectedDevice = new DeviceHandler(deviceId);
                 connectedDevice.Open();

@@ -24,9 +24,9 @@ namespace MtpFileTransfer.Managers
         public VolumesManager(string deviceId)
         {
             _deviceId = deviceId;
-            var devicesHandler = new DevicesManager();
+            var devicesManager = new DevicesManager();
 
-            if (devicesHandler.IsAvailable(deviceId))
+            if (devicesManager.IsAvailable(deviceId))
             {
                 var connectedDevice = new DeviceHandler(deviceId);
                 connectedDevice.Open();
@@ -61,21 +61,21 @@ namespace MtpFileTransfer.Managers
             // Fetches one object id at a time until the enumerator reports zero fetched.
             do
             {
-                enumObjIds.Next(1, out var type, ref fetchedCount);
+                enumObjIds.Next(1, out var storageId, ref fetchedCount);
                 if (fetchedCount == 0)
                 {
                     break;
                 }
 
                 content.Properties(out IPortableDeviceProperties properties);
-                properties.GetValues(type, null, out IPortableDeviceValues values);
+                properties.GetValues(storageId, null, out IPortableDeviceValues values);
                 values.GetStringValue(ref WpdConstants.WPD_OBJECT_NAME, out var volumeName);
                 values.GetStringValue(ref WpdConstants.WPD_STORAGE_TYPE, out var storageType);
 
                 volumes.Add(new WpdVolume
                 {
                     Name = volumeName,
-                    Id = type,
+                    Id = storageId,
                     IsInternal = _isInternalStorage(storageType)
                 });
             } while (true);
@@ -281,13 +281,13 @@ namespace MtpFileTransfer.Managers
         /// <summary>
         /// Exact, case-sensitive match on the last path part of the name; null when none matches.
         /// </summary>
-        private string? _findDirectoryIdByName(string storageId, string directoryName)
+        private string? _findDirectoryIdByName(string parentId, string directoryName)
         {
-            var directories = _listDirectories(storageId);
+            var directories = _listDirectories(parentId);
             try
             {
                 // First throws when nothing matches, and that is turned into null below.
-                return directories.First(volume => volume.Name == Path.GetFileName(directoryName)).Id;
+                return directories.First(directory => directory.Name == Path.GetFileName(directoryName)).Id;
             }
             catch (Exception)
             {
@@ -337,11 +337,11 @@ namespace MtpFileTransfer.Managers
             objectProperties.SetGuidValue(ref WpdConstants.WPD_OBJECT_CONTENT_TYPE,
                 ref folderContentType);
 
-            var newFileObjectId = "";
+            var newDirectoryId = "";
             content.CreateObjectWithPropertiesOnly(objectProperties,
-                ref newFileObjectId);
+                ref newDirectoryId);
 
-            return newFileObjectId;
+            return newDirectoryId;
         }
 
         /// <summary>
